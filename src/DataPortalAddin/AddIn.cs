@@ -2,7 +2,6 @@ using Eplan.EplAddin.TelsaNix.Properties;
 using Eplan.EplApi.Base;
 
 using Eplan.EplApi.DataModel;
-using Eplan.EplApi.DataModel.E3D;
 using Eplan.EplApi.Gui;
 using Eplan.EplApi.System;
 using Eplan.EplSDK.WPF;

@@ -1,6 +1,5 @@
 using Eplan.EplSDK.WPF.Controls;
 using Eplan.EplSDK.WPF.Controls.Persistency;
-using Eplan.EplSDK.WPF.Helper;
 using Eplan.EplSDK.WPF.Interfaces;
 using Eplan.EplSDK.WPF.Interfaces.DialogServices;
 using System;
