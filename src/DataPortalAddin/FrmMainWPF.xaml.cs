@@ -211,7 +211,11 @@ namespace Eplan.EplAddin.TelsaNix
                                             {
                                                 Microsoft.VisualBasic.FileIO.FileSystem.MoveDirectory(dirPath + "\\picture", new PathInfo().Images, true);
                                             }
-                                            var status = await ImportXML(new DirectoryInfo(dirPath + "\\partxml"));
+                                            var status = await MainUserControl.ImportXML(new DirectoryInfo(dirPath + "\\partxml"));
+                                            if (status.Ok)
+                                                ToastManager.ShowToast(this, "Загрузка завершена...", "success");
+                                            else
+                                                ToastManager.ShowToast(this, status.Message, "error");
 
                                         }
                                         catch (Exception e1)

@@ -246,7 +246,7 @@ namespace Eplan.EplAddin.TelsaNix
                 }
             }
         }
-        private async Task<StatusReport> ImportXML(DirectoryInfo dirInfo)
+        internal static async Task<StatusReport> ImportXML(DirectoryInfo dirInfo)
         {
             StatusReport statusReport = new StatusReport { Ok = true, Message = "" };
             string outMessage = "";
@@ -257,11 +257,11 @@ namespace Eplan.EplAddin.TelsaNix
                var Im = new RuleInterpreterDefault();
                 //Метод обработки XML
                 bool bresult = await Task.Run(() => Im.Run(file));
-                outMessage += outMessage ;
+                if (!bresult) outMessage += $"Изделие {file.Name} не импортировано\n";
 
             }
 
-            statusReport.Ok = !string.IsNullOrEmpty(outMessage);
+            statusReport.Ok = string.IsNullOrEmpty(outMessage);
             statusReport.Message = outMessage;
             return statusReport;
         }
