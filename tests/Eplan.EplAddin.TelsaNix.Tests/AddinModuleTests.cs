@@ -21,12 +21,12 @@ namespace Eplan.EplAddin.TelsaNix.Tests
             return path;
         }
 
-        private static string Console(Action action)
+        private static string ConsoleOutput(Action action)
         {
             var output = new StringWriter();
-            var old = System.Console.Out;
-            System.Console.SetOut(output);
-            try { action(); } finally { System.Console.SetOut(old); }
+            var old = Console.Out;
+            Console.SetOut(output);
+            try { action(); } finally { Console.SetOut(old); }
             return output.ToString();
         }
 
@@ -82,8 +82,8 @@ namespace Eplan.EplAddin.TelsaNix.Tests
             {
                 var addin = new AddinModule();
                 bool loadOnStart = false;
-                Assert.Contains("DataPortalAction необходимо назначить вручную", Console(() => addin.OnRegister(ref loadOnStart)));
-                Assert.Contains("DataPortalAction необходимо отвязать вручную", Console(() => addin.OnUnregister()));
+                Assert.Contains("DataPortalAction необходимо назначить вручную", ConsoleOutput(() => addin.OnRegister(ref loadOnStart)));
+                Assert.Contains("DataPortalAction необходимо отвязать вручную", ConsoleOutput(() => addin.OnUnregister()));
             }
             finally
             {
@@ -105,9 +105,9 @@ namespace Eplan.EplAddin.TelsaNix.Tests
             var json = Thrown(() => Newtonsoft.Json.JsonConvert.DeserializeObject<int>("{"));
             var other = Thrown(() => throw new InvalidOperationException("Неизвестная ошибка"));
 
-            Assert.Equal("", Console(() => Application.OnThreadException(known)));
-            Assert.Equal("", Console(() => Application.OnThreadException(json)));
-            Assert.Contains("Системное сообщение: Сообщение:\nНеизвестная ошибка", Console(() => Application.OnThreadException(other)));
+            Assert.Equal("", ConsoleOutput(() => Application.OnThreadException(known)));
+            Assert.Equal("", ConsoleOutput(() => Application.OnThreadException(json)));
+            Assert.Contains("Системное сообщение: Сообщение:\nНеизвестная ошибка", ConsoleOutput(() => Application.OnThreadException(other)));
         }
     }
 }
