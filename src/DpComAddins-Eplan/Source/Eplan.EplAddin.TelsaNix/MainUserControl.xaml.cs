@@ -148,6 +148,7 @@ namespace Eplan.EplAddin.TelsaNix
                         Uri urlPath = new Uri(res.data.Download.result.ToString());
                         string fileName = Path.GetFileName(urlPath.LocalPath);
                         var fileInfo = new FileInfo(downLoadFolderPath + @"\" + fileName);
+                        ClearFolder(downLoadFolderPath);
                         try
                         {
                             using WebClient wc = new();
