@@ -3,9 +3,9 @@ using global::System;
 
 namespace Eplan.EplApi.Base
 {
-    public enum EnumDecisionType { eOkDecision, OK }
+    public enum EnumDecisionType { eOkDecision }
 
-    public enum EnumDecisionReturn { eOK, OK }
+    public enum EnumDecisionReturn { eOK }
 
     public enum MessageLevel { MLOK }
 

@@ -176,7 +176,7 @@ namespace Eplan.EplAddin.TelsaNix
                                 {
                                     oProgress1.EndPart(true);
                                     wc.CancelAsync();
-                                    new Decider().Decide(EnumDecisionType.OK, "Ошибка. " + ex.Message, "Внимание", EnumDecisionReturn.OK, EnumDecisionReturn.OK);
+                                    new Decider().Decide(EnumDecisionType.eOkDecision, "Ошибка. " + ex.Message, "Внимание", EnumDecisionReturn.eOK, EnumDecisionReturn.eOK);
                                 }
                             };
                             //Выполнение после загрузки
@@ -219,9 +219,9 @@ namespace Eplan.EplAddin.TelsaNix
                                             StatusReport statusReport = await ImportXML(new DirectoryInfo(itemsPath + @"\partxml"));
                                             if (statusReport.Ok)
                                             {
-                                                new Decider().Decide(EnumDecisionType.OK, "Загрузка завершена...", "Внимание", EnumDecisionReturn.OK, EnumDecisionReturn.OK);
+                                                new Decider().Decide(EnumDecisionType.eOkDecision, "Загрузка завершена...", "Внимание", EnumDecisionReturn.eOK, EnumDecisionReturn.eOK);
                                             } else {
-                                                new Decider().Decide(EnumDecisionType.OK, statusReport.Message ?? "", "Внимание", EnumDecisionReturn.OK, EnumDecisionReturn.OK);
+                                                new Decider().Decide(EnumDecisionType.eOkDecision, statusReport.Message ?? "", "Внимание", EnumDecisionReturn.eOK, EnumDecisionReturn.eOK);
 
                                             }
                                         }
@@ -230,7 +230,7 @@ namespace Eplan.EplAddin.TelsaNix
                                     catch (Exception ex)
                                     {
                                         oProgress2.EndPart(true);
-                                        new Decider().Decide(EnumDecisionType.OK, "Ошибка. " + ex.Message, "Внимание", EnumDecisionReturn.OK, EnumDecisionReturn.OK);
+                                        new Decider().Decide(EnumDecisionType.eOkDecision, "Ошибка. " + ex.Message, "Внимание", EnumDecisionReturn.eOK, EnumDecisionReturn.eOK);
                                     }
                                 }
                             };
@@ -238,7 +238,7 @@ namespace Eplan.EplAddin.TelsaNix
                         }
                         catch (Exception ex)
                         {
-                            new Decider().Decide(EnumDecisionType.OK, "Ошибка. " + ex.Message, "Внимание", EnumDecisionReturn.OK, EnumDecisionReturn.OK);
+                            new Decider().Decide(EnumDecisionType.eOkDecision, "Ошибка. " + ex.Message, "Внимание", EnumDecisionReturn.eOK, EnumDecisionReturn.eOK);
                         }
                     }
                 }
