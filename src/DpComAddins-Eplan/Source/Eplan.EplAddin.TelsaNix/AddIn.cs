@@ -32,8 +32,8 @@ namespace Eplan.EplAddin.TelsaNix
             strOriginalAssemblyPath = _strOriginalAssemblyPath;
             FileInfo fileInfo = new FileInfo(_strOriginalAssemblyPath);
             string originalAssemblyFolder = fileInfo.DirectoryName;
-            FileInfo fileInfo2 = new FileInfo(Application.UserAppDataPath);
-            var shadowDir = fileInfo2.Directory.Parent.Parent.FullName + "\\EPLAN\\ShadowCopyAssemblies\\" + Process.GetCurrentProcess().Id;
+            FileInfo userAppDataInfo = new FileInfo(Application.UserAppDataPath);
+            var shadowDir = userAppDataInfo.Directory.Parent.Parent.FullName + "\\EPLAN\\ShadowCopyAssemblies\\" + Process.GetCurrentProcess().Id;
 
             string[] extensions = new[] { ".dll" };
 
