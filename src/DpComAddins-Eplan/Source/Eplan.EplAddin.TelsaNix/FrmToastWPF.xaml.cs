@@ -23,7 +23,7 @@ namespace Eplan.EplAddin.TelsaNix
         public string ToastTitle { get; set; }
         public string ToastMessage { get; set; }
 
-        // Новые свойства для изображений
+        // Свойства для изображений
         public ImageSource TypeIcon { get; set; }
         public object CloseIcon { get; set; }
 
@@ -175,13 +175,13 @@ namespace Eplan.EplAddin.TelsaNix
         {
             if (ParentWindow != null && ParentWindow.IsLoaded)
             {
-                var parentBottomRight = new Point(this.Width, this.ActualHeight);
-                var desktopBottomRight = new Point(
-                    ParentWindow.Left + ParentWindow.ActualWidth - parentBottomRight.X - 15,
-                    ParentWindow.Top + ParentWindow.ActualHeight - parentBottomRight.Y - 15);
+                var toastSize = new Point(this.Width, this.ActualHeight);
+                var toastPosition = new Point(
+                    ParentWindow.Left + ParentWindow.ActualWidth - toastSize.X - 15,
+                    ParentWindow.Top + ParentWindow.ActualHeight - toastSize.Y - 15);
 
-                Left = desktopBottomRight.X;
-                Top = desktopBottomRight.Y;
+                Left = toastPosition.X;
+                Top = toastPosition.Y;
             }
             else
             {
